@@ -236,7 +236,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         {
 
             mWinning -= increaseAmount;
-            initialCredits += 1;
+            initialCredits += increaseAmount;
             winningsAdded += 1f;
             creditTextMesh.text = initialCredits + "";
             yield return new WaitForSeconds(0.08f);
@@ -408,7 +408,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                         // Bet max always switches to all 20 lines and the largest affordable bet,
                         // then spins at once if that bet is affordable.
                         linesCount = 20;//score as if max lines
-                        showPayLines.showLineNumber(linesCount);
+                        showPayLines.showLineNumbers(linesCount);
                         betSum = SlotsPreferences.Instance.Credits >= maxBet * linesCount ? maxBet : (int)(SlotsPreferences.Instance.Credits / linesCount);
                         totalBetSum = betSum * linesCount;
                         checkRefill();
@@ -544,6 +544,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             coinParticles.gameObject.SetActive(true);
             coinParticles.maxParticles = (int)bonusSum;
             coinParticles.Play();
+            StartCoroutine("closeParicles");
             // Resetting LastTime restarts the recharge timer from this moment.
             SlotsPreferences.Instance.LastTime = System.DateTime.UtcNow.Ticks / 10000;
             // This matches the count freeCoinsTimerCoroutine computes at stage 0. Without it, the
@@ -1138,6 +1139,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 coinParticles.gameObject.SetActive(true);
                 coinParticles.maxParticles = (int)mWinning;
                 coinParticles.Play();
+                StartCoroutine("closeParicles");
                 StartCoroutine("WinLinesCoroutine", singleWinList);
                 winningsAdded = 0;
                 initialCredits = SlotsPreferences.Instance.Credits;

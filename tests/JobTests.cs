@@ -36,12 +36,17 @@ public class JobTests
         return float.Parse(Regex.Match(screen, name + @" (-?\d+)").Groups[1].Value);
     }
 
+    // The symbols in view, reels[reel][row].
+    private static string[][] Reels(string screen)
+    {
+        string[][] rows = screen.Split('\n').Where(l => l.StartsWith("reels: ")).Select(l => l.Substring(7).Split(' ')).ToArray();
+        return Enumerable.Range(0, 5).Select(reel => rows.Select(row => row[reel]).ToArray()).ToArray();
+    }
+
     // What the reels in view pay on the lines at the bet, by the game's own rules.
     private static float Pay(string screen, int lines, float bet)
     {
-        string[][] rows = screen.Split('\n').Where(l => l.StartsWith("reels: ")).Select(l => l.Substring(7).Split(' ')).ToArray();
-        string[][] reels = Enumerable.Range(0, 5).Select(reel => rows.Select(row => row[reel]).ToArray()).ToArray();
-        return ResultChecker.Instance.processResult(lines, reels, bet - 1, out _, out _);
+        return ResultChecker.Instance.processResult(lines, Reels(screen), bet - 1, out _, out _);
     }
 
     private static string Repeat(string command, int times)
@@ -68,9 +73,8 @@ public class JobTests
         Assert.True(paid > 0);
         Assert.Equal(Pay(stopped, 1, 1), paid);
         Assert.Contains("paylines: 1\n", stopped);
-        Func<string, int, string> column = (screen, reel) => string.Join(" ", screen.Split('\n').Where(l => l.StartsWith("reels")).Select(l => l.Split(' ')[reel + 1]));
-        Assert.Equal(column(stopped, 0), column(screens[3], 0));
-        Assert.NotEqual(column(stopped, 4), column(screens[3], 4));
+        Assert.Equal(Reels(stopped)[0], Reels(screens[3])[0]);
+        Assert.NotEqual(Reels(stopped)[4], Reels(screens[3])[4]);
         Assert.Equal(999 + paid, Value(screens[5], "credits"));
         // A tap during the count-up finishes it, and here starts the next spin.
         Assert.Equal(999 + paid - 1, Value(Play(Folder(), 1, "tap spin;wait 2.4;tap spin")[4], "credits"));

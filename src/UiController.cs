@@ -1108,6 +1108,9 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             // betSum minus one, so a bet of 1 is sent as 0. cloudResult and singleWinList are
             // filled here and read below.
             mWinning = ResultChecker.Instance.processResult(linesCount, reelsResult, betSum-1, out singleWinList, out cloudResult);
+            // A free spin runs while spins are left or as the round's last one (closeFreeSpins);
+            // the spin that starts a round is not one.
+            bool freeSpin = noFreeSpins > 0 || closeFreeSpins;
             // Three or more entries in cloudResult start or extend a free-spin round. The game
             // buttons slide away while free spins run.
             if(cloudResult.Count > 2)
@@ -1118,14 +1121,14 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 
                 // Accumulated free-spin winnings are reset only when a new round starts.
                 // Triggering again during a round keeps the total and adds 10 more spins.
-                if(noFreeSpins == 0)
+                if(!freeSpin)
                     amountFreeSpins = 0;
                 noFreeSpins += 10;
                 closeFreeSpins = false;
             }
             // Wins during free spins are tripled. In that case the paid text is left alone, and
             // checkFreeSpin shows the round total once the round closes.
-            if(noFreeSpins > 0)
+            if(freeSpin)
                 mWinning *= 3;
             else
                 paidTextMesh.text = mWinning + "";
@@ -1146,7 +1149,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 // Preferences get the full win at once. initialCredits holds the old balance so
                 // ScoreCoroutine can count the display up from it.
                 SlotsPreferences.Instance.Credits += mWinning;
-                if(noFreeSpins > 0)
+                if(freeSpin)
                     amountFreeSpins += mWinning;
                 StartCoroutine("ScoreCoroutine");
             }
@@ -1158,7 +1161,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             // This must run after the win handling above, because it reads noFreeSpins and
             // closeFreeSpins as just updated. It also starts the next free spin.
             checkFreeSpin();
-            if(noFreeSpins > 0 || closeFreeSpins)
+            if(freeSpin || noFreeSpins > 0)
                 updateSpinsText();
         }
     }

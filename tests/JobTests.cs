@@ -160,12 +160,16 @@ public class JobTests
     public void ThreeCloudsGiveTenFreeSpinsThatPayTripleWithTheButtonsAway()
     {
         string[] screens = Play(Folder(), 13, "tap spin;wait 2.1;wait 3;wait 13;wait 40");
-        Assert.Contains("9 Free Spins Left | Win 15 x3", screens[3]);
+        // The spin that starts the round pays once; the round's last spin wins 25 and is tripled.
+        Assert.Contains("paid 15\n", screens[3]);
+        Assert.Contains("9 Free Spins Left | Win 0 x3", screens[3]);
         Assert.Equal(15, Pay(screens[3], 1, 1));
+        Assert.Contains("credits 1014 |", screens[4]);
         Assert.Contains("game buttons hidden", screens[4]);
         Assert.Contains("4 Free Spins Left", screens[5]);
-        Assert.Contains("paid 45\n", screens[6]);
-        Assert.Contains("0 Free Spins Left", screens[6]);
+        Assert.Equal(25, Pay(screens[6], 1, 1));
+        Assert.Contains("credits 1089 | bet 1 | lines 1 | total bet 1 | paid 75\n", screens[6]);
+        Assert.Contains("0 Free Spins Left | Win 25 x3", screens[6]);
         Assert.DoesNotContain("game buttons hidden", screens[6]);
     }
 

@@ -73,7 +73,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
     private SlotsServerRequest request;
     private int adCounter;
     private MiniGameObjects miniGameObjComponent;
-    private float[] miniGameWinings;
+    private float[] miniGameWinnings;
     private AudioSource stopSource;
     private AudioSource winSource;
     private AudioSource loseSource;
@@ -149,7 +149,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
     void HandleOnWin(float[] amount)
     {
         dialogShown = false;
-        miniGameWinings = amount;
+        miniGameWinnings = amount;
         // A positive mini-game result counts the credits up, a negative one counts them down, and
         // zero closes the mini-game straight away.
         if(amount[0]>0)
@@ -201,7 +201,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             loseSource = AddAudio("sounds/lose", false, true, 1f);
         playSound(loseSource);
         miniGameObjComponent.CloseMiniGame();
-        mWinning = miniGameWinings[0];
+        mWinning = miniGameWinnings[0];
         // The step is sized so the count-down lasts about as long as the lose sound. For example,
         // a loss of 679 gives (679 × 0.02) / 1.358 = 10 per 0.01 s tick, with a minimum of 1.
         int decreaseAmount = (int)((float)Math.Abs(mWinning) * (0.02f) / soundDuration);
@@ -224,7 +224,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         checkFreeSpin();
         miniGameObjComponent.CloseMiniGame();
         playSound(winSource);
-        mWinning += miniGameWinings[0];
+        mWinning += miniGameWinnings[0];
         paidTextMesh.text = mWinning + "";
         yield return new WaitForSeconds(0.9f);
         float noCalls = 12.5f;
@@ -308,10 +308,10 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         {
             Vector3 wp = Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0));
             Vector2 touchPos = new Vector2(wp.x, wp.y);
-            Collider2D Collider = Physics2D.OverlapPoint(touchPos);
-            if (Collider != null)
+            Collider2D collider = Physics2D.OverlapPoint(touchPos);
+            if (collider != null)
             {
-                ProcessHit(Collider);
+                ProcessHit(collider);
             }
         }
         processBackPress();
@@ -348,7 +348,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         dialogShown = shown;
     }
 
-    void ProcessHit(Collider2D Collider)
+    void ProcessHit(Collider2D collider)
     {
         if(dialogShown)
             return;
@@ -368,7 +368,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         // freeSpinCoroutine.
         if(noFreeSpins > 0)
             return;
-        switch (Collider.gameObject.name)
+        switch (collider.gameObject.name)
         {
             case BAR_BONUS:
                 {
@@ -474,7 +474,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 }
             case B_AUDIO:
                 {
-                    toggleSound(Collider);
+                    toggleSound(collider);
                     playSound(buttonSource);
                     break;
                 }
@@ -544,7 +544,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             coinParticles.gameObject.SetActive(true);
             coinParticles.maxParticles = (int)bonusSum;
             coinParticles.Play();
-            StartCoroutine("closeParicles");
+            StartCoroutine("closeParticles");
             // Resetting LastTime restarts the recharge timer from this moment.
             SlotsPreferences.Instance.LastTime = System.DateTime.UtcNow.Ticks / 10000;
             // This matches the count freeCoinsTimerCoroutine computes at stage 0. Without it, the
@@ -680,9 +680,9 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         dialogShown = true;
     }
 
-    private void toggleSound(Collider2D Collider)
+    private void toggleSound(Collider2D collider)
     {
-        SpriteRenderer renderer = Collider.GetComponent<SpriteRenderer>();
+        SpriteRenderer renderer = collider.GetComponent<SpriteRenderer>();
         // Sound is toggled between 0 and 1.
         SlotsPreferences.Instance.Sound = (SlotsPreferences.Instance.Sound + 1) % 2;
         if(SlotsPreferences.Instance.Sound == 0)
@@ -845,10 +845,10 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         // appears once before any repeats.
         if(SlotsPreferences.Instance.MiniGameOrder == null || SlotsPreferences.Instance.MiniGameOrder.Length <= SlotsPreferences.Instance.NextMiniGamePosition)
         {
-            float[] arra = new float[]{1f, 2f, 3f, 4f, 5f};
+            float[] games = new float[]{1f, 2f, 3f, 4f, 5f};
             SlotsPreferences.Instance.NextMiniGamePosition = 0;
-            MyUtils.shuffleArray(arra);
-            SlotsPreferences.Instance.MiniGameOrder = arra.Select(x => (int)x).ToArray();
+            MyUtils.shuffleArray(games);
+            SlotsPreferences.Instance.MiniGameOrder = games.Select(x => (int)x).ToArray();
         }
         // The position is advanced and saved, so the order carries on across sessions.
         currentGame = SlotsPreferences.Instance.MiniGameOrder[SlotsPreferences.Instance.NextMiniGamePosition++];
@@ -924,7 +924,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             messageDialog.gameObject.SetActive(false);
     }
 
-    IEnumerator messageCloseCourutine()
+    IEnumerator messageCloseCoroutine()
     {
         yield return new WaitForSeconds(2f);
         hideMessage();
@@ -948,9 +948,9 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 string symbolName = ((SpriteRenderer)go.GetComponent<Renderer>()).sprite.name;
                 // The symbol number is taken from the digits in the sprite's name, and it drives
                 // the Animator's "number" parameter.
-                int symbolNumberint = Int32.Parse(Regex.Replace(symbolName, "[^\\d]", string.Empty));
+                int symbolNumber = Int32.Parse(Regex.Replace(symbolName, "[^\\d]", string.Empty));
                 winSymbolNo = Int32.Parse(Regex.Replace(((ResultItem)resultList[i]).resultData.name, "[^\\d]", string.Empty));
-                ((ArrayList)symbolNumbers[i]).Add(symbolNumberint);
+                ((ArrayList)symbolNumbers[i]).Add(symbolNumber);
                 SymbolResultData symbolResultData = ResultChecker.Instance.getSymbolResultData(symbolName);
                 if(symbolResultData.hasAnimation)
                 {
@@ -1014,7 +1014,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         startGame();
     }
 
-    IEnumerator closeParicles()
+    IEnumerator closeParticles()
     {
         yield return new WaitForSeconds(coinParticles.duration);
         coinParticles.gameObject.SetActive(false);
@@ -1055,22 +1055,22 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
     public bool checkFreeCoinsPeriod(out int levelStage)
     {
         long totalMillisForLevel = SlotsPreferences.Instance.RechargePeriod;
-        long remainingMills;
+        long remainingMillis;
         // Ticks divided by 10000 gives milliseconds, the same unit LastTime is stored in by
         // GiveCreditBonus. Remaining time is clamped at zero below, so the bonus stays ready once
         // the period has passed.
-        remainingMills = (totalMillisForLevel) - (System.DateTime.UtcNow.Ticks/10000 - SlotsPreferences.Instance.LastTime);
-        if(remainingMills < 0)
-            remainingMills = 0;
+        remainingMillis = (totalMillisForLevel) - (System.DateTime.UtcNow.Ticks/10000 - SlotsPreferences.Instance.LastTime);
+        if(remainingMillis < 0)
+            remainingMillis = 0;
         // Only minutes modulo 60 are shown, so a remainder of an hour or more wraps around in the
         // display.
-        int secondsMillis = (int)(remainingMills / 1000) % 60 ;
-        int minutesMillis = (int)((remainingMills/ (1000*60)) % 60);
+        int seconds = (int)(remainingMillis / 1000) % 60 ;
+        int minutes = (int)((remainingMillis/ (1000*60)) % 60);
         // levelStage runs from 0 to 8 as the recharge period elapses. For example, with a
         // 3,600,000 ms period and 1,800,000 ms remaining, it gives (1,800,000 × 8) / 3,600,000 =
         // 4.
-        levelStage = (int)(((int)(SlotsPreferences.Instance.RechargePeriod - remainingMills))* 8 / SlotsPreferences.Instance.RechargePeriod);
-        if(remainingMills <= 0)
+        levelStage = (int)(((int)(SlotsPreferences.Instance.RechargePeriod - remainingMillis))* 8 / SlotsPreferences.Instance.RechargePeriod);
+        if(remainingMillis <= 0)
         {
             bonusTextMesh.text = "BONUS READY";
             return true;
@@ -1078,7 +1078,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         else
         {
 
-            bonusTextMesh.text = "BONUS " + (minutesMillis >= 10?(minutesMillis + ""):("0" + minutesMillis)) + ":" + (secondsMillis >= 10?(secondsMillis + ""):("0" + secondsMillis)) ;
+            bonusTextMesh.text = "BONUS " + (minutes >= 10?(minutes + ""):("0" + minutes)) + ":" + (seconds >= 10?(seconds + ""):("0" + seconds)) ;
             return false;
         }
     }
@@ -1142,7 +1142,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                 coinParticles.gameObject.SetActive(true);
                 coinParticles.maxParticles = (int)mWinning;
                 coinParticles.Play();
-                StartCoroutine("closeParicles");
+                StartCoroutine("closeParticles");
                 StartCoroutine("WinLinesCoroutine", singleWinList);
                 winningsAdded = 0;
                 initialCredits = SlotsPreferences.Instance.Credits;

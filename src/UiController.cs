@@ -186,7 +186,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
     {
         Camera cam = Camera.main;
         float targetaspect = cam.rect.width / cam.rect.height;
-        float windowaspect = (float)Screen.width / (float)Screen.height;
+        float windowaspect = (float)Screen.width / Screen.height;
         // The orthographic size is scaled by the ratio of the camera rect's aspect to the
         // screen's, so the view fits the device's aspect ratio.
         cam.orthographicSize = cam.orthographicSize * (targetaspect / windowaspect);
@@ -204,9 +204,9 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         mWinning = miniGameWinnings[0];
         // The step is sized so the count-down lasts about as long as the lose sound. For example,
         // a loss of 679 gives (679 × 0.02) / 1.358 = 10 per 0.01 s tick, with a minimum of 1.
-        int decreaseAmount = (int)((float)Math.Abs(mWinning) * (0.02f) / soundDuration);
+        int decreaseAmount = (int)(Math.Abs(mWinning) * 0.02f / soundDuration);
         if(decreaseAmount < 1)
-            decreaseAmount = 1;;
+            decreaseAmount = 1;
         while(mWinning < 0)
         {
             mWinning += decreaseAmount;
@@ -229,7 +229,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         yield return new WaitForSeconds(0.9f);
         float noCalls = 12.5f;
         // The step is the win split into about 12.5 parts, with a minimum of 1.
-        int increaseAmount = (int)((float)Math.Abs(mWinning) / noCalls);
+        int increaseAmount = (int)(Math.Abs(mWinning) / noCalls);
         if(increaseAmount < 1)
             increaseAmount = 1;
         while(mWinning > 0.1)
@@ -392,7 +392,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
                             betSum = 0;
                         }
                         else
-                            betSum += (betSum < condition) ? (1) : (-condition + 1);
+                            betSum += betSum < condition ? 1 : -condition + 1;
                         totalBetSum = betSum * linesCount;
                         playSound(buttonSource);
                         betTextMesh.text = betSum + "";
@@ -546,7 +546,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             coinParticles.Play();
             StartCoroutine("closeParticles");
             // Resetting LastTime restarts the recharge timer from this moment.
-            SlotsPreferences.Instance.LastTime = System.DateTime.UtcNow.Ticks / 10000;
+            SlotsPreferences.Instance.LastTime = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
             // This matches the count freeCoinsTimerCoroutine computes at stage 0. Without it, the
             // timer would redraw the stack pieces already shown.
             lastBonusLevelCount = SlotsPreferences.Instance.FreeCoinsIndex * 8;
@@ -737,7 +737,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
 
     private AudioSource AddAudio(AudioClip clip, bool loop, bool playAwake, float vol)
     {
-        AudioSource newAudio = (AudioSource)gameObject.AddComponent<AudioSource>();
+        AudioSource newAudio = gameObject.AddComponent<AudioSource>();
         newAudio.clip = clip;
         newAudio.loop = loop;
         newAudio.playOnAwake = playAwake;
@@ -747,8 +747,8 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
 
      private AudioSource AddAudio(String clipName, bool loop, bool playAwake, float vol)
     {
-        AudioClip clip = (AudioClip)Resources.Load<AudioClip>(clipName);
-        AudioSource newAudio = (AudioSource)gameObject.AddComponent<AudioSource>();
+        AudioClip clip = Resources.Load<AudioClip>(clipName);
+        AudioSource newAudio = gameObject.AddComponent<AudioSource>();
         newAudio.clip = clip;
         newAudio.loop = loop;
         newAudio.playOnAwake = playAwake;
@@ -787,7 +787,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         StopCoroutine("DecScoreMiniGameCoroutine");
         StopCoroutine("ScoreMiniGameCoroutine");
         StopCoroutine("WinLinesCoroutine");
-        paidTextMesh.text = 0 + "";
+        paidTextMesh.text = "0";
         mWinning = 0;
         updateCredits();
     }
@@ -820,7 +820,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         // The win is shown in about 5 steps. For example, a win of 100 moves 20 per tick.
         // updateCredits at the end replaces the display with the true balance, whatever rounding
         // happened in the steps.
-        int decreaseAmount = (int)((float)Math.Abs(mWinning) / noCalls);
+        int decreaseAmount = (int)(Math.Abs(mWinning) / noCalls);
         if(decreaseAmount < 1)
             decreaseAmount = 1;
         while ((mWinning -= decreaseAmount) > 0.1)
@@ -840,7 +840,6 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
 	public void showMiniGame()
 	{
         dialogShown = true;
-        int currentGame = 0;
         // When the stored order is missing or used up, games 1 to 5 are reshuffled. Each game then
         // appears once before any repeats.
         if(SlotsPreferences.Instance.MiniGameOrder == null || SlotsPreferences.Instance.MiniGameOrder.Length <= SlotsPreferences.Instance.NextMiniGamePosition)
@@ -851,8 +850,7 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
             SlotsPreferences.Instance.MiniGameOrder = games.Select(x => (int)x).ToArray();
         }
         // The position is advanced and saved, so the order carries on across sessions.
-        currentGame = SlotsPreferences.Instance.MiniGameOrder[SlotsPreferences.Instance.NextMiniGamePosition++];
-        miniGameObjComponent.setMiniGame((int)currentGame);
+        miniGameObjComponent.setMiniGame(SlotsPreferences.Instance.MiniGameOrder[SlotsPreferences.Instance.NextMiniGamePosition++]);
 		miniGameObjComponent.Init();
 		miniGameObjComponent.ShowMiniGame();
   	}	
@@ -1056,10 +1054,10 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
     {
         long totalMillisForLevel = SlotsPreferences.Instance.RechargePeriod;
         long remainingMillis;
-        // Ticks divided by 10000 gives milliseconds, the same unit LastTime is stored in by
-        // GiveCreditBonus. Remaining time is clamped at zero below, so the bonus stays ready once
-        // the period has passed.
-        remainingMillis = (totalMillisForLevel) - (System.DateTime.UtcNow.Ticks/10000 - SlotsPreferences.Instance.LastTime);
+        // Ticks divided by TicksPerMillisecond give milliseconds, the same unit LastTime is stored
+        // in by GiveCreditBonus. Remaining time is clamped at zero below, so the bonus stays ready
+        // once the period has passed.
+        remainingMillis = totalMillisForLevel - (DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond - SlotsPreferences.Instance.LastTime);
         if(remainingMillis < 0)
             remainingMillis = 0;
         // Only minutes modulo 60 are shown, so a remainder of an hour or more wraps around in the
@@ -1088,7 +1086,6 @@ public class UiController : MonoBehaviour, Wheel.OnRotationFinishedListener
         if(stopSource == null)
             stopSource = AddAudio("sounds/reel_stop", false, true, 1f);
         playSound(stopSource);
-        ArrayList winResult = new ArrayList();
         // Reels report in the order they stop. Each call stores that reel's visible symbol names
         // in the next slot, and reelCount counts how many reels have stopped this spin. startGame
         // resets it to 0.

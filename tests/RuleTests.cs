@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules that the jobs rest on: what a spin pays, when a win is forced, and whose values are read.
+// The rules that play rests on: what a spin pays, when a win is forced, and whose values are read.
 public class RuleTests
 {
     private static float Pay(int lines, float bet, string top, string middle, string bottom, out ArrayList wins, out ArrayList clouds)

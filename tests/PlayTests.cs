@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Each job of the game, played through the example program as a player would.
-public class JobTests
+// Each part of the game, played through the example program as a player would.
+public class PlayTests
 {
     // A new player's data folder; with credits given, a Guest who has played before and holds them.
     private static string Folder(float? credits = null)
